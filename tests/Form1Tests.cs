@@ -60,12 +60,13 @@ public class Form1Tests
 		Assert.Equal(original.Length, now.Length);
 		var trees = new List<int>();
 		var leaves = new List<int>();
+		string tree = Entry(original, 20055), leaf = Entry(original, 20830);
 		for (int i = 0; i < Entries; i++)
 		{
 			string e = Entry(now, i);
 			if (e == Entry(original, i)) continue;
-			if (e == Entry(original, 20055)) trees.Add(i);
-			else if (e == Entry(original, 20830)) leaves.Add(i);
+			if (e == tree) trees.Add(i);
+			else if (e == leaf) leaves.Add(i);
 			else Assert.Fail($"entry {i} holds bytes of no source entry");
 		}
 		Assert.Equal(44, trees.Count);
