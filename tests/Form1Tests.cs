@@ -9,9 +9,10 @@ public class Form1Tests
 {
 	const int Entries = 21192;
 
+	// Tries again for up to 30 s: xdotool exits with an X error when a window closes while it searches.
 	static void Xdo(params string[] args)
 	{
-		using var p = Process.Start("timeout", ["30", "xdotool", .. args]);
+		using var p = Process.Start("timeout", ["30", "sh", "-c", "until xdotool \"$@\"; do sleep 0.2; done", "sh", .. args]);
 		p.WaitForExit();
 		Assert.Equal(0, p.ExitCode);
 	}
@@ -27,12 +28,12 @@ public class Form1Tests
 		return file;
 	}
 
-	// Starts the program, clicks its button and waits for the file dialog.
+	// Starts the program, clicks its button once it is shown and waits for the file dialog.
 	static Process Open()
 	{
 		var p = Process.Start("mono", Path.Combine(AppContext.BaseDirectory, "HotTreeHack.exe"));
-		Xdo("search", "--sync", "--name", "A Sexy Tree Hack", "search", "--sync", "--name", "Make my trees sexy", "mousemove", "--window", "%1", "10", "10", "click", "1");
-		Xdo("search", "--sync", "--name", "Select your ArtIdx.mul file", "sleep", "1");
+		Xdo("search", "--sync", "--onlyvisible", "--name", "A Sexy Tree Hack", "search", "--sync", "--onlyvisible", "--name", "Make my trees sexy", "mousemove", "--window", "%1", "10", "10", "click", "1");
+		Xdo("search", "--sync", "--onlyvisible", "--name", "Select your ArtIdx.mul file", "sleep", "1");
 		return p;
 	}
 
@@ -41,7 +42,7 @@ public class Form1Tests
 		using var p = Open();
 		Xdo("type", file);
 		Xdo("key", "Return");
-		Xdo("search", "--sync", "--name", "^OK$", "sleep", "1");
+		Xdo("search", "--sync", "--onlyvisible", "--name", "^OK$", "sleep", "1");
 		Xdo("key", "Return");
 		Assert.True(p.WaitForExit(30000));
 	}
