@@ -153,6 +153,7 @@ namespace HotTreeHack
 					catch
 					{
 						MessageBox.Show( this, "Failed to make backup file first." );
+						return;
 					}
 				}
 

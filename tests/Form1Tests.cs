@@ -31,20 +31,25 @@ public class Form1Tests
 	// Starts the program, clicks its button once it is shown and waits for the file dialog.
 	static Process Open()
 	{
-		var p = Process.Start("mono", Path.Combine(AppContext.BaseDirectory, "HotTreeHack.exe"));
+		// Root writes even into read-only folders, so mono is started without that right, as a user's would be.
+		string exe = Path.Combine(AppContext.BaseDirectory, "HotTreeHack.exe");
+		var p = Environment.UserName == "root" ? Process.Start("setpriv", ["--bounding-set=-dac_override", "mono", exe]) : Process.Start("mono", exe);
 		Xdo("search", "--sync", "--onlyvisible", "--name", "A Sexy Tree Hack", "search", "--sync", "--onlyvisible", "--name", "Make my trees sexy", "mousemove", "--window", "%1", "10", "10", "click", "1");
 		Xdo("search", "--sync", "--onlyvisible", "--name", "Select your ArtIdx.mul file", "sleep", "1");
 		return p;
 	}
 
-	static void Patch(string file)
+	// Whether the program exits within the wait; it is killed if not.
+	static bool Patch(string file, int wait = 30000)
 	{
 		using var p = Open();
 		Xdo("type", file);
 		Xdo("key", "Return");
 		Xdo("search", "--sync", "--onlyvisible", "--name", "^OK$", "sleep", "1");
 		Xdo("key", "Return");
-		Assert.True(p.WaitForExit(30000));
+		if (p.WaitForExit(wait)) return true;
+		p.Kill();
+		return false;
 	}
 
 	static string Backup(string file) => Path.Combine(Path.GetDirectoryName(file), "artidx.mul.BEFORE_TREE_SEXY_HACK");
@@ -55,7 +60,7 @@ public class Form1Tests
 	public void PatchCopiesTheTwoSourceEntriesAndKeepsABackup()
 	{
 		string file = MakeIndex(out var original);
-		Patch(file);
+		Assert.True(Patch(file));
 
 		var now = File.ReadAllBytes(file);
 		Assert.Equal(original.Length, now.Length);
@@ -83,9 +88,18 @@ public class Form1Tests
 	public void SecondRunKeepsTheFirstBackup()
 	{
 		string file = MakeIndex(out var original);
-		Patch(file);
-		Patch(file);
+		Assert.True(Patch(file));
+		Assert.True(Patch(file));
 		Assert.Equal(original, File.ReadAllBytes(Backup(file)));
+	}
+
+	[Fact]
+	public void FailedBackupLeavesTheFileAsItWas()
+	{
+		string file = MakeIndex(out var original);
+		File.SetUnixFileMode(Path.GetDirectoryName(file), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+		Assert.False(Patch(file, 2000));
+		Assert.Equal(original, File.ReadAllBytes(file));
 	}
 
 	[Fact]
