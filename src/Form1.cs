@@ -136,8 +136,8 @@ namespace HotTreeHack
 
 			if( this.ofd.ShowDialog(this) == DialogResult.OK)
 			{
-				byte[] toCopy = new byte[12];
-				byte[] topyCopy = new byte[12];
+				byte[] treeCopy = new byte[12];
+				byte[] leafCopy = new byte[12];
 				// The copy is kept beside the chosen file under a fixed name, whatever that file
 				// is called.
 				string backupName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName( this.ofd.FileName ), "artidx.mul.BEFORE_TREE_SEXY_HACK" );
@@ -163,21 +163,21 @@ namespace HotTreeHack
 					// Entry n starts at byte n * 12. Both source records are read before any
 					// writes happen.
 					o.Position = 20055 * 12;
-					o.Read( toCopy, 0, 12 );
+					o.Read( treeCopy, 0, 12 );
 					o.Position = 20830 * 12;
-					o.Read( topyCopy, 0, 12 );
+					o.Read( leafCopy, 0, 12 );
 
 					for( int i = 0; i < _Trees.Length; i++ )
 					{
 						// For example, entry 19614 is written at byte 19614 * 12 = 235368.
 						o.Position = _Trees[i] * 12;
-						o.Write( toCopy, 0, 12 );
+						o.Write( treeCopy, 0, 12 );
 					}
 
 					for( int i = 0; i < _Leaves.Length; i++ )
 					{
 						o.Position = _Leaves[i] * 12;
-						o.Write( topyCopy, 0, 12 );
+						o.Write( leafCopy, 0, 12 );
 					}
 
 					o.Flush();
